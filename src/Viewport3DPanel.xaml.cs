@@ -594,8 +594,9 @@ namespace BRINEVO
                 if (checkNoteGap(viewCon.TrashBtn))
                 {
                     //删除加上动画, trashcan 
-                    double left = Canvas.GetLeft(viewCon.TrashBtn);
-                    double top = Canvas.GetTop(viewCon.TrashBtn);
+                    Point trashPoint = viewCon.TrashBtn.TranslatePoint(new Point(0, 0), this);
+                    double left = trashPoint.X;
+                    double top = trashPoint.Y;
 
                     MatrixTransform mT = (MatrixTransform)_overlayElement.RenderTransform;
 
@@ -611,8 +612,8 @@ namespace BRINEVO
                     Storyboard.SetTargetProperty(matrixAnime, new PropertyPath(MatrixTransform.MatrixProperty));
 
 
-                    // At 300 ms the card jumps to half size near the trash target's canvas
-                    // position. Completion fires at 600 ms, and only then is the adorner removed
+                    // At 300 ms the card jumps to half size near the trash target's position in
+                    // the panel. Completion fires at 600 ms, and only then is the adorner removed
                     // and the note deleted.
                     DiscreteMatrixKeyFrame d1 = new DiscreteMatrixKeyFrame();
                     d1.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(300));

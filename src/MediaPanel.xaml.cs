@@ -5,10 +5,12 @@ using System.Windows.Forms;
 
 namespace BRINEVO
 {
-    public partial class SmallMediaPanel : System.Windows.Controls.UserControl
+    public partial class MediaPanel : System.Windows.Controls.UserControl
     {
         private const int WS_CHILD = 0x40000000;
         private const int WS_CLIPCHILDREN = 0x02000000; 
+        private const int WM_GRAPHNOTIFY = 0x400 + 2;
+        private const int EC_COMPLETE = 1;
 
         private QuartzTypeLib.FilgraphManager m_objFilterGraph;
         private QuartzTypeLib.IBasicAudio m_objBasicAudio;
@@ -18,9 +20,14 @@ namespace BRINEVO
         private QuartzTypeLib.IMediaPosition m_objMediaPosition;
         private QuartzTypeLib.IMediaControl m_objMediaControl;
 
-        private MediaStatus m_CurrentStatus = MediaStatus.None;
+        public MediaStatus m_CurrentStatus = MediaStatus.None;
        private bool isSourceLoarded = false;
         private string mediaSource;
+
+        /// <summary>
+        /// The window that receives the graph's event notices (WM_GRAPHNOTIFY).
+        /// </summary>
+        public IntPtr Hwnd;
 
         public string MediaSource
         {
@@ -36,7 +43,7 @@ namespace BRINEVO
         }
 
         #region ================构造函数==============
-        public SmallMediaPanel()
+        public MediaPanel()
         {
             InitializeComponent();
         }
@@ -81,6 +88,7 @@ namespace BRINEVO
                 m_objMediaEventEx = (QuartzTypeLib.IMediaEventEx)this.m_objFilterGraph;
                 m_objMediaPosition = (QuartzTypeLib.IMediaPosition)this.m_objFilterGraph;
                 m_objMediaControl = (QuartzTypeLib.IMediaControl)this.m_objFilterGraph;
+                m_objMediaEventEx.SetNotifyWindow(this.Hwnd.ToInt32(), WM_GRAPHNOTIFY, 0);
                 // Set only after every interface is obtained. If RenderFile throws, this stays
                 // false and m_objMediaControl stays null.
                 this.isSourceLoarded = true;
@@ -144,7 +152,7 @@ namespace BRINEVO
         }
         #endregion
         #region =================关闭媒体
-        private void CleanUp()
+        public void CleanUp()
         {
             if (this.m_objMediaControl != null)
             {
@@ -174,8 +182,35 @@ namespace BRINEVO
 
         }
        #endregion
+        #region =================事件通知
+        /// <summary>
+        /// Reads the graph's pending events. At the end of the clip playback stops and rewinds.
+        /// </summary>
+        public void CheckStatus()
+        {
+            int lEventCode, lParam1, lParam2;
+            while (this.m_objMediaEvent != null)
+            {
+                try
+                {
+                    this.m_objMediaEvent.GetEvent(out lEventCode, out lParam1, out lParam2, 0);
+                    this.m_objMediaEvent.FreeEventParams(lEventCode, lParam1, lParam2);
+                }
+                catch (Exception)
+                {
+                    break;
+                }
+                if (lEventCode == EC_COMPLETE)
+                {
+                    this.m_objMediaControl.Stop();
+                    this.m_objMediaPosition.CurrentPosition = 0;
+                    this.m_CurrentStatus = MediaStatus.Stopped;
+                }
+            }
+        }
+        #endregion
 
-         private enum MediaStatus
+         public enum MediaStatus
          {
              None,
              Stopped,
