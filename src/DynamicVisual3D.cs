@@ -33,7 +33,7 @@ namespace BRINEVO
 
         private Viewport3D viewport;
         private int index;
-        private double halfHeight, halfWidth;
+        private double cardHalfHeight, cardHalfWidth;
         private Storyboard storyboard;
 
         private ScaleTransform3D scale = new ScaleTransform3D(0, 0, 1);
@@ -46,7 +46,7 @@ namespace BRINEVO
             this.viewport = viewport;
             this.index = index;
             // The panel's camera sees 8 units across at z = 0; the card takes four fifths of the panel's height.
-            this.halfHeight = (halfHeight - totalHeight / 10) * 8 / viewport.Width;
+            cardHalfHeight = (halfHeight - totalHeight / 10) * 8 / viewport.Width;
 
             transform.Children.Add(scale);
             transform.Children.Add(new RotateTransform3D(rotation));
@@ -93,11 +93,11 @@ namespace BRINEVO
         {
             MediaNote mediaNote = new MediaNote(note);
             Border card = mediaNote.GetCardBorder();
-            halfWidth = halfHeight * card.Width / card.Height;
+            cardHalfWidth = cardHalfHeight * card.Width / card.Height;
 
             MeshGeometry3D mesh = new MeshGeometry3D();
-            mesh.Positions = new Point3DCollection(new Point3D[] { new Point3D(-halfWidth, halfHeight, 0), new Point3D(-halfWidth, -halfHeight, 0),
-                                                                   new Point3D(halfWidth, -halfHeight, 0), new Point3D(halfWidth, halfHeight, 0) });
+            mesh.Positions = new Point3DCollection(new Point3D[] { new Point3D(-cardHalfWidth, cardHalfHeight, 0), new Point3D(-cardHalfWidth, -cardHalfHeight, 0),
+                                                                   new Point3D(cardHalfWidth, -cardHalfHeight, 0), new Point3D(cardHalfWidth, cardHalfHeight, 0) });
             mesh.TextureCoordinates = new PointCollection(new Point[] { new Point(0, 0), new Point(0, 1), new Point(1, 1), new Point(1, 0) });
             mesh.TriangleIndices = new Int32Collection(new int[] { 0, 1, 2, 0, 2, 3 });
 
@@ -167,7 +167,7 @@ namespace BRINEVO
 
             Action<double, int, bool> addKeyFrame = (fraction, slot, jump) =>
             {
-                double[] values = { slotX[slot] * halfWidth, slotZ[slot] * halfWidth, slotAngle[slot], slotScale[slot], slotScale[slot] };
+                double[] values = { slotX[slot] * cardHalfWidth, slotZ[slot] * cardHalfWidth, slotAngle[slot], slotScale[slot], slotScale[slot] };
                 KeyTime keyTime = KeyTime.FromTimeSpan(TimeSpan.FromTicks((long)(time.Ticks * fraction)));
                 for (int i = 0; i < animations.Length; i++)
                 {
