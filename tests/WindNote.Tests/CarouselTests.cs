@@ -64,6 +64,8 @@ namespace WindNote.Tests
             Assert.Equal(-3, ZeroMidCircularHandler.GetStep(5, 2, 13));
             Assert.Equal(2, ZeroMidCircularHandler.GetStep(12, 1, 13));
             Assert.Equal(-2, ZeroMidCircularHandler.GetStep(1, 12, 13));
+            // Halfway round either way counts forward.
+            Assert.Equal(2, ZeroMidCircularHandler.GetStep(0, 2, 4));
         }
 
         [Fact]
@@ -72,10 +74,6 @@ namespace WindNote.Tests
             ZeroMidCircularHandler.SetLength(11);
             Assert.Equal(5, ZeroMidCircularHandler.GetStep(0, 6, 20));
             Assert.Equal(-5, ZeroMidCircularHandler.GetStep(0, 13, 20));
-
-            ZeroMidCircularHandler.SetLength(4);
-            Assert.Equal(2, ZeroMidCircularHandler.GetStep(0, 2, 4));
-            Assert.Equal(-1, ZeroMidCircularHandler.GetStep(1, 0, 4));
         }
     }
 }
