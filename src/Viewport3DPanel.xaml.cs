@@ -196,7 +196,7 @@ namespace BRINEVO
             {
                 // A negative index wraps from the end, for example -2 with 5 notes gives 3; an
                 // index past the end wraps by modulo, so 7 with 5 notes gives 2.
-                arrIdx = itemCount + arrIdx % itemCount;
+                arrIdx = (itemCount + arrIdx % itemCount) % itemCount;
             }
             else
             {
