@@ -392,7 +392,7 @@ namespace BRINEVO
                     if (InkPathStr != null)
                     {
                         //Save inkcanvas information
-                        FileStream fs = new FileStream(InkPathStr, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                        FileStream fs = new FileStream(InkPathStr, FileMode.Create, FileAccess.ReadWrite);
                         inkCanvas.Strokes.Save(fs);
                         fs.Close();
                     }
@@ -591,7 +591,7 @@ namespace BRINEVO
             }
             catch (Exception er)
             {
-                MessageBox.Show("Failed : [0]", er.ToString());
+                MessageBox.Show("Failed : " + er.ToString());
             }
             if (capture != null)
             {
@@ -688,10 +688,10 @@ namespace BRINEVO
         {
             try
             {
-                int pos = str.IndexOf(@"\USB#", StringComparison.CurrentCultureIgnoreCase) + 1;
+                int pos = str.IndexOf(@"\USB#", StringComparison.CurrentCultureIgnoreCase);
                 if (pos == -1)
                     return false;
-                str = str.Substring(pos);
+                str = str.Substring(pos + 1);
                 pos = str.IndexOf('#',4) + 1;
                 pos = str.IndexOf('#', pos);
                 str = str.Substring(0, pos).Replace('#', '\\');
@@ -924,9 +924,9 @@ namespace BRINEVO
                 TextPointer pointer = inputText.GetPositionFromPoint(e.GetPosition(inputText), false);
                 if (pointer != null)
                 {
-                    // Erase Stroke removes text from the character before the click to the end of
-                    // the document.
-                    pointer = pointer.GetNextInsertionPosition(LogicalDirection.Backward);
+                    // Erase Stroke removes text from the character before the click, or from the
+                    // click at the start of the text, to the end of the document.
+                    pointer = pointer.GetNextInsertionPosition(LogicalDirection.Backward) ?? pointer;
                     inputText.Selection.Select(pointer, inputText.Document.ContentEnd);
                     inputText.Selection.Text = "";
                 }
@@ -943,7 +943,7 @@ namespace BRINEVO
                     if (cnt < 1)
                     {
                         TextPointer pointerNext = pointer.GetNextInsertionPosition(LogicalDirection.Backward);
-                        pointerNext.DeleteTextInRun(1);
+                        pointerNext?.DeleteTextInRun(1);
                     }
                 }
             }
@@ -1046,7 +1046,7 @@ namespace BRINEVO
                 r.FontSize = fontSize;
                 r.Foreground = new SolidColorBrush(fontColor);
 
-                inputText.Selection.Select(inputText.Document.ContentEnd, inputText.Document.ContentEnd);
+                inputText.Selection.Select(r.ContentEnd, r.ContentEnd);
 
 
                 e.Handled = true;
