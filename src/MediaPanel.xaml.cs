@@ -52,13 +52,20 @@ namespace BRINEVO
         public void MediaLoard()
         {
 
+            // The previous graph must be stopped and its video window detached before it is
+            // replaced, or dropped when there is no source.
+            this.CleanUp();
             if (this.mediaSource != null)
             {
-                // The previous graph must be stopped and its video window detached before it is
-                // replaced.
-                this.CleanUp();
                 this.m_objFilterGraph = new QuartzTypeLib.FilgraphManagerClass();
-                this.m_objFilterGraph.RenderFile(this.mediaSource);
+                try
+                {
+                    this.m_objFilterGraph.RenderFile(this.mediaSource);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
 
                 // Get references to interfaces
                 this.m_objBasicAudio = this.m_objFilterGraph as QuartzTypeLib.IBasicAudio;
@@ -179,6 +186,7 @@ namespace BRINEVO
             if (this.m_objVideoWindow != null) this.m_objVideoWindow = null;
             if (this.m_objBasicAudio != null) this.m_objBasicAudio = null;
             if (this.m_objFilterGraph != null) this.m_objFilterGraph = null;
+            this.isSourceLoarded = false;
 
         }
        #endregion
