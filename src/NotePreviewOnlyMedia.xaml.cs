@@ -18,10 +18,14 @@ namespace BRINEVO {
             var _element = noteEle.Element("Media");
             if(_element != null) {
                 System.IO.FileStream _FileStream = new System.IO.FileStream(App.DataPathStr + @"\" + _element.Attribute("InsertPic").Value, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-                var _JpegBitmapDecoder = new System.Windows.Media.Imaging.JpegBitmapDecoder(_FileStream, System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
-                // Closing the stream here is possible because OnLoad decodes all pixels before the
-                // decoder returns.
-                _FileStream.Close();
+                System.Windows.Media.Imaging.JpegBitmapDecoder _JpegBitmapDecoder;
+                try {
+                    _JpegBitmapDecoder = new System.Windows.Media.Imaging.JpegBitmapDecoder(_FileStream, System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
+                } finally {
+                    // Closing the stream here is possible because OnLoad decodes all pixels before the
+                    // decoder returns.
+                    _FileStream.Close();
+                }
                 double _picW = _JpegBitmapDecoder.Frames[0].Width;
                 double _picH = _JpegBitmapDecoder.Frames[0].Height;
                 // These caps override the picture-sized Width and Height set below.

@@ -106,10 +106,10 @@ namespace BRINEVO
                     // and the file stays unlocked.
                     JpegBitmapDecoder decoder = new JpegBitmapDecoder(fs, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     ShowPicImg.Source = decoder.Frames[0];
-                    fs.Close();
                 }
                 catch (System.ArgumentNullException) { MessageBox.Show("ArgumentNullException"); }
                 catch (System.IO.FileFormatException) { MessageBox.Show("FileFormatException"); }
+                finally { fs.Close(); }
 
                 if (newEle.Attribute("InsertPic") != null)
                 {
@@ -160,6 +160,9 @@ namespace BRINEVO
                     defaultPanel.Children.Remove(EMailBtn);
                     defaultPanel.Children.Remove(ImgBtn);
                     defaultPanel.Children.Remove(PrintBtn);
+                    enLargePanel.Children.Remove(EMailBtn);
+                    enLargePanel.Children.Remove(ImgBtn);
+                    enLargePanel.Children.Remove(PrintBtn);
                     // This gives the order E-Mail, Save Image, Stop, Play, Pause, Print.
                     MultiCtrlPanel.Children.Insert(0, EMailBtn);
                     MultiCtrlPanel.Children.Insert(1, ImgBtn);
@@ -231,7 +234,7 @@ namespace BRINEVO
 
             String mypath = App.DataPathStr + @"\pelravelWindNotes.png";
 
-            FileStream pngFile = File.Open(mypath, FileMode.OpenOrCreate, FileAccess.Write);
+            FileStream pngFile = File.Open(mypath, FileMode.Create, FileAccess.Write);
 
             PngBitmapEncoder png = new PngBitmapEncoder();
             png.Frames.Add(BitmapFrame.Create(rtbMap));
@@ -252,18 +255,21 @@ namespace BRINEVO
                     Microsoft.Office.Interop.Outlook.MailItem messageNEW 
                         = (Microsoft.Office.Interop.Outlook.MailItem)outlookObj.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
                     messageNEW.BodyFormat = Microsoft.Office.Interop.Outlook.OlBodyFormat.olFormatHTML;
-                    messageNEW.Attachments.Add(mypath, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue,
+                    Microsoft.Office.Interop.Outlook.Attachment attachment = messageNEW.Attachments.Add(mypath, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue,
                                               1, "Img1");
+                    // The picture's content id, which the body's cid: reference names.
+                    attachment.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001F", "Img1");
                     messageNEW.HTMLBody = "<img src=\"@@IMAGE@@\" />";
-                    messageNEW.HTMLBody = messageNEW.HTMLBody.Replace("@@IMAGE@@", "cid:\"Img1\"");
+                    messageNEW.HTMLBody = messageNEW.HTMLBody.Replace("@@IMAGE@@", "cid:Img1");
                     // Display(true) is modal, so the picture is deleted only after the mail window
                     // closes.
                     messageNEW.Display(true);
 
                     System.IO.File.Delete(mypath);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    MessageBox.Show("Failed : " + ex.Message);
                 }
 
             }

@@ -1,6 +1,6 @@
 // Stand-in for Outlook's object model (Microsoft.Office.Interop.Outlook). The mail program itself is not
-// part of this build: a mail item keeps what it is given (body, format, attachments) and Display shows
-// no window.
+// part of this build: a mail item keeps what it is given (body, format, attachments and their properties)
+// and Display shows no window.
 using System.Collections.Generic;
 using System.IO;
 
@@ -44,6 +44,15 @@ namespace Microsoft.Office.Interop.Outlook
     {
         public string DisplayName;
         public byte[] Content;
+        public readonly PropertyAccessor PropertyAccessor = new PropertyAccessor();
+    }
+
+    public class PropertyAccessor : Dictionary<string, object>
+    {
+        public void SetProperty(string SchemaName, object Value)
+        {
+            this[SchemaName] = Value;
+        }
     }
 
     public class Attachments : List<Attachment>
