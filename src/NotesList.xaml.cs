@@ -181,7 +181,7 @@ namespace BRINEVO
                 discreteObjectKeyFrame2.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(300));
 
                 BitmapImage brImg2 = new BitmapImage(new Uri("Image\\Trashcan_03.png", UriKind.Relative));
-                brImg0.CacheOption = BitmapCacheOption.OnLoad;
+                brImg2.CacheOption = BitmapCacheOption.OnLoad;
                 ImageBrush brush2 = new ImageBrush(brImg2);
                 discreteObjectKeyFrame2.Value = brush2;
                 brushKeyFrames.KeyFrames.Add(discreteObjectKeyFrame2);
@@ -250,7 +250,7 @@ namespace BRINEVO
                 discreteObjectKeyFrame2.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(300));
 
                 BitmapImage brImg2 = new BitmapImage(new Uri("Image\\Editing_03.png", UriKind.Relative));
-                brImg0.CacheOption = BitmapCacheOption.OnLoad;
+                brImg2.CacheOption = BitmapCacheOption.OnLoad;
                 ImageBrush brush2 = new ImageBrush(brImg2);
                 discreteObjectKeyFrame2.Value = brush2;
                 brushKeyFrames.KeyFrames.Add(discreteObjectKeyFrame2);
@@ -294,7 +294,7 @@ namespace BRINEVO
             ClockState clockState = editStory.GetCurrentState(EditBtn);
             if (clockState == ClockState.Stopped)
             {
-                editStory.Begin();
+                editStory.Begin(EditBtn, true);
             }
 
         }

@@ -352,6 +352,7 @@ namespace BRINEVO
                 }
                 else
                 {
+                    _isDown = false;
                     if (currentDargEle != null)
                     {
                         int idx = currentDargEle.GetIndex();
