@@ -16,7 +16,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Ink;
 using System.Windows.Resources;
 using System.Windows.Interop;
-using System.Windows.Media;
 using Color = System.Windows.Media.Color;
 using Brushes = System.Windows.Media.Brushes;
 using FontFamily = System.Windows.Media.FontFamily;
@@ -872,8 +871,7 @@ namespace BRINEVO
         //The event process for window hWnd producing from outside
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            int notifyCode = msg;
-            if (notifyCode == WM_NOTIFY)
+            if (msg == WM_NOTIFY)
             {
                 ShowMedia.CheckStatus();
                 updateBtnStatus();
