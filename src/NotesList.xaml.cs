@@ -25,7 +25,7 @@ namespace BRINEVO
 
         private Viewport3DPanel v3dPanel;
         private Window smallWnd;
-        public double smallWndLeft = ((double)SystemParameters.WorkArea.Width - 128) / 2;
+        public double smallWndLeft = (SystemParameters.WorkArea.Width - 128) / 2;
         public double smallWndTop = SystemParameters.WorkArea.Height - 128;
         ScollableCanvas scollableCanvas;
         ScollableCanvas scrollableCanvasBottom;
@@ -287,7 +287,7 @@ namespace BRINEVO
                 Storyboard.SetTargetProperty(brushKeyFrames, new PropertyPath(Border.BackgroundProperty));
                 editStory.Children.Add(brushKeyFrames);
                 editStory.Completed += new EventHandler(editStory_Completed);
-                editStory.Begin(EditBtn, true); ;
+                editStory.Begin(EditBtn, true);
 
                 return;
             }
@@ -325,31 +325,31 @@ namespace BRINEVO
         {
             try
             {
-                XElement xinkitem = el.Element("Ink");
-                string InkFileStr = App.DataPathStr + "\\" + xinkitem.Attribute("File").Value;
+                XElement subNoteEle = el.Element("Ink");
+                string InkFileStr = App.DataPathStr + "\\" + subNoteEle.Attribute("File").Value;
                 File.Delete(InkFileStr);
 
-                xinkitem = el.Element("Media");
+                subNoteEle = el.Element("Media");
 
-                string mediaPicFileStr = App.DataPathStr + "\\" + xinkitem.Attribute("File").Value;
+                string mediaPicFileStr = App.DataPathStr + "\\" + subNoteEle.Attribute("File").Value;
                 File.Delete(mediaPicFileStr);
 
-                xinkitem = el.Element("Text");
-                string textVellaniaFileStr = App.DataPathStr + "\\" + xinkitem.Attribute("File").Value;
+                subNoteEle = el.Element("Text");
+                string textVellaniaFileStr = App.DataPathStr + "\\" + subNoteEle.Attribute("File").Value;
                 File.Delete(textVellaniaFileStr);
 
 
 
-                xinkitem = el.Element("Media");
-                if (xinkitem.Attribute("Video") != null)
+                subNoteEle = el.Element("Media");
+                if (subNoteEle.Attribute("Video") != null)
                 {
-                    string mediaVideoFileStr = App.DataPathStr + "\\" + xinkitem.Attribute("Video").Value;
+                    string mediaVideoFileStr = App.DataPathStr + "\\" + subNoteEle.Attribute("Video").Value;
                     File.Delete(mediaVideoFileStr);
                 }
 
-                if (xinkitem.Attribute("InsertPic") != null)
+                if (subNoteEle.Attribute("InsertPic") != null)
                 {
-                    string mediaInsertPicFileStr = App.DataPathStr + "\\" + xinkitem.Attribute("InsertPic").Value;
+                    string mediaInsertPicFileStr = App.DataPathStr + "\\" + subNoteEle.Attribute("InsertPic").Value;
                     File.Delete(mediaInsertPicFileStr);
                 }
 
@@ -403,11 +403,11 @@ namespace BRINEVO
         }
         public void PreviewBtn_Click(object sender, RoutedEventArgs e)
         {///Preview
-            DynamicVisual3D currobj = v3dPanel.dynamicVisual3DList[v3dPanel.CurrentMidIndex] as DynamicVisual3D;
+            DynamicVisual3D currEle = v3dPanel.dynamicVisual3DList[v3dPanel.CurrentMidIndex] as DynamicVisual3D;
 
-            if (currobj != null)
+            if (currEle != null)
             {
-                Viewport2DVisual3D currObj = currobj.GetVisual3D();
+                Viewport2DVisual3D currObj = currEle.GetVisual3D();
                 if (null != currObj)
                 {
                     MediaNote element = currObj.Visual as MediaNote;
