@@ -17,7 +17,7 @@ namespace BRINEVO
         /// <summary>
         /// disToMidIndex of a note outside the window.
         /// </summary>
-        private const int OutOfWindow = 100000;
+        public const int OutOfWindow = 100000;
 
         // Slot places by side distance, in card half-widths; the first and last are the window's edges,
         // where notes enter and leave shrunk to nothing.

@@ -63,7 +63,7 @@ namespace BRINEVO
 
             // get data
             var eles = from el in App.xElementDataItems.Elements()
-                       orderby new DateTime(long.Parse((string)el.Attribute("ModifyDateTime").Value)) descending
+                       orderby new DateTime(long.Parse(el.Attribute("ModifyDateTime").Value)) descending
                        select el;
 
             int eleCount = eles.Count();
@@ -172,8 +172,6 @@ namespace BRINEVO
             ReLayout(CurrentMidIndex);
 
             isModifed = false;
-
-            d3D = null;
         }
 
         public void ReLayout(int arrIdx)
@@ -187,8 +185,8 @@ namespace BRINEVO
 
             // At most 11 notes are laid out. Beyond that the window is full and the rest are
             // hidden.
-            bool isFullOut = ((int)itemCount > layoutNotesNum);
-            int arrLength = isFullOut ? layoutNotesNum : (int)itemCount;
+            bool isFullOut = (itemCount > layoutNotesNum);
+            int arrLength = isFullOut ? layoutNotesNum : itemCount;
 
             ZeroMidCircularHandler.SetLength(arrLength);
 
@@ -271,21 +269,19 @@ namespace BRINEVO
 
             for (int i = 0; i < length; i++)
             {
-                int i_disToMidIncex = dynamicVisual3DList.GetSideDisToMidIndex();
+                int i_disToMidIndex = dynamicVisual3DList.GetSideDisToMidIndex();
                 DynamicVisual3D d3D = (DynamicVisual3D)dynamicVisual3DList.MoveNext();
                 d3D.SetStoryboard(s);
 
                 int old_disToMidIndex = d3D.disToMidIndex;
 
-                d3D.disToMidIndex = i_disToMidIncex;
-
-                Viewport2DVisual3D visual3D = d3D.GetVisual3D();
+                d3D.disToMidIndex = i_disToMidIndex;
 
                 d3D.SetIsUse(true);
 
                 #region start transform and animation
 
-                d3D.StartAni(old_disToMidIndex, i_disToMidIncex, dynamicVisual3DList.GetForwardDirection(), step, isFullOut);
+                d3D.StartAni(old_disToMidIndex, i_disToMidIndex, dynamicVisual3DList.GetForwardDirection(), step, isFullOut);
 
                 #endregion
 
@@ -306,15 +302,15 @@ namespace BRINEVO
                 DynamicVisual3D outDynamicVisual3D = (DynamicVisual3D)dynamicVisual3DList.MoveNext();
                 outDynamicVisual3D.SetStoryboard(s);
 
-                // 100000 marks a note outside the window. It is animated out only on the layout
-                // where it leaves, so notes already hidden are not animated again.
-                int i_disToMidIndex = 100000;
+                // OutOfWindow marks a note outside the window. It is animated out only on the
+                // layout where it leaves, so notes already hidden are not animated again.
+                int i_disToMidIndex = DynamicVisual3D.OutOfWindow;
                 int old_disToMidIndex = outDynamicVisual3D.disToMidIndex;
 
                 outDynamicVisual3D.disToMidIndex = i_disToMidIndex;
                 outDynamicVisual3D.SetIsUse(false);
 
-                if (old_disToMidIndex != 100000)
+                if (old_disToMidIndex != DynamicVisual3D.OutOfWindow)
                 {
                     outDynamicVisual3D.StartAni(old_disToMidIndex, i_disToMidIndex, dynamicVisual3DList.GetForwardDirection(), step, isFullOut);
                 }
@@ -488,17 +484,17 @@ namespace BRINEVO
 
             if (checkNoteGap(viewCon.EditBtn))
             {
-                ObjectAnimationUsingKeyFrames N = new ObjectAnimationUsingKeyFrames();
-                N.Duration = new Duration(TimeSpan.FromMilliseconds(20));
+                ObjectAnimationUsingKeyFrames brushKeyFrames = new ObjectAnimationUsingKeyFrames();
+                brushKeyFrames.Duration = new Duration(TimeSpan.FromMilliseconds(20));
 
-                DiscreteObjectKeyFrame M = new DiscreteObjectKeyFrame();
-                M.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(20));
+                DiscreteObjectKeyFrame keyFrame = new DiscreteObjectKeyFrame();
+                keyFrame.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(20));
 
-                BitmapImage bImg2 = new BitmapImage(new Uri(@"Image\Editing_02.png", UriKind.Relative));
-                bImg2.CacheOption = BitmapCacheOption.OnLoad;
-                M.Value = new ImageBrush((ImageSource)bImg2);
-                N.KeyFrames.Add(M);
-                viewCon.EditBtn.BeginAnimation(Border.BackgroundProperty, N);
+                BitmapImage brImg = new BitmapImage(new Uri(@"Image\Editing_02.png", UriKind.Relative));
+                brImg.CacheOption = BitmapCacheOption.OnLoad;
+                keyFrame.Value = new ImageBrush(brImg);
+                brushKeyFrames.KeyFrames.Add(keyFrame);
+                viewCon.EditBtn.BeginAnimation(Border.BackgroundProperty, brushKeyFrames);
 
                 inEdit = true;
             }
@@ -508,18 +504,18 @@ namespace BRINEVO
                 // inside, not on every move.
                 if (inEdit)
                 {
-                    ObjectAnimationUsingKeyFrames N = new ObjectAnimationUsingKeyFrames();
-                    N.Duration = new Duration(TimeSpan.FromMilliseconds(20));
+                    ObjectAnimationUsingKeyFrames brushKeyFrames = new ObjectAnimationUsingKeyFrames();
+                    brushKeyFrames.Duration = new Duration(TimeSpan.FromMilliseconds(20));
 
-                    DiscreteObjectKeyFrame M = new DiscreteObjectKeyFrame();
-                    M.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(20));
+                    DiscreteObjectKeyFrame keyFrame = new DiscreteObjectKeyFrame();
+                    keyFrame.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(20));
 
-                    BitmapImage bImg2 = new BitmapImage(new Uri(@"Image\Editing_00.png", UriKind.Relative));
-                    bImg2.CacheOption = BitmapCacheOption.OnLoad;
-                    M.Value = new ImageBrush((ImageSource)bImg2);
-                    N.KeyFrames.Add(M);
+                    BitmapImage brImg = new BitmapImage(new Uri(@"Image\Editing_00.png", UriKind.Relative));
+                    brImg.CacheOption = BitmapCacheOption.OnLoad;
+                    keyFrame.Value = new ImageBrush(brImg);
+                    brushKeyFrames.KeyFrames.Add(keyFrame);
 
-                    viewCon.EditBtn.BeginAnimation(Border.BackgroundProperty, N);
+                    viewCon.EditBtn.BeginAnimation(Border.BackgroundProperty, brushKeyFrames);
 
                     inEdit = false;
                 }
@@ -527,17 +523,17 @@ namespace BRINEVO
 
             if (checkNoteGap(viewCon.TrashBtn))
             {
-                ObjectAnimationUsingKeyFrames N = new ObjectAnimationUsingKeyFrames();
-                N.Duration = new Duration(TimeSpan.FromMilliseconds(20));
+                ObjectAnimationUsingKeyFrames brushKeyFrames = new ObjectAnimationUsingKeyFrames();
+                brushKeyFrames.Duration = new Duration(TimeSpan.FromMilliseconds(20));
 
-                DiscreteObjectKeyFrame M = new DiscreteObjectKeyFrame();
-                M.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(20));
+                DiscreteObjectKeyFrame keyFrame = new DiscreteObjectKeyFrame();
+                keyFrame.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(20));
 
-                BitmapImage bImg2 = new BitmapImage(new Uri(@"Image\Trashcan_01.png", UriKind.Relative));
-                bImg2.CacheOption = BitmapCacheOption.OnLoad;
-                M.Value = new ImageBrush((ImageSource)bImg2);
-                N.KeyFrames.Add(M);
-                viewCon.TrashBtn.BeginAnimation(Border.BackgroundProperty, N);
+                BitmapImage brImg = new BitmapImage(new Uri(@"Image\Trashcan_01.png", UriKind.Relative));
+                brImg.CacheOption = BitmapCacheOption.OnLoad;
+                keyFrame.Value = new ImageBrush(brImg);
+                brushKeyFrames.KeyFrames.Add(keyFrame);
+                viewCon.TrashBtn.BeginAnimation(Border.BackgroundProperty, brushKeyFrames);
 
                 inTrashcan = true;
             }
@@ -545,28 +541,28 @@ namespace BRINEVO
             {
                 if (inTrashcan)
                 {
-                    ObjectAnimationUsingKeyFrames N = new ObjectAnimationUsingKeyFrames();
-                    N.Duration = new Duration(TimeSpan.FromMilliseconds(20));
+                    ObjectAnimationUsingKeyFrames brushKeyFrames = new ObjectAnimationUsingKeyFrames();
+                    brushKeyFrames.Duration = new Duration(TimeSpan.FromMilliseconds(20));
 
-                    DiscreteObjectKeyFrame M = new DiscreteObjectKeyFrame();
-                    M.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(20));
+                    DiscreteObjectKeyFrame keyFrame = new DiscreteObjectKeyFrame();
+                    keyFrame.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(20));
 
-                    BitmapImage bImg2 = new BitmapImage(new Uri(@"Image\Trashcan_00.png", UriKind.Relative));
-                    bImg2.CacheOption = BitmapCacheOption.OnLoad;
-                    M.Value = new ImageBrush((ImageSource)bImg2);
-                    N.KeyFrames.Add(M);
+                    BitmapImage brImg = new BitmapImage(new Uri(@"Image\Trashcan_00.png", UriKind.Relative));
+                    brImg.CacheOption = BitmapCacheOption.OnLoad;
+                    keyFrame.Value = new ImageBrush(brImg);
+                    brushKeyFrames.KeyFrames.Add(keyFrame);
 
-                    viewCon.TrashBtn.BeginAnimation(Border.BackgroundProperty, N);
+                    viewCon.TrashBtn.BeginAnimation(Border.BackgroundProperty, brushKeyFrames);
 
                     inTrashcan = false;
                 }
             }
         }
 
-        private bool checkNoteGap(object e)
+        private bool checkNoteGap(object target)
         {
-            Border note = e as Border;
-            Point m = Mouse.GetPosition(e as UIElement);
+            Border note = target as Border;
+            Point m = Mouse.GetPosition(target as UIElement);
             double y = m.Y;
             double x = m.X;
             // Counts as inside only past 10 px from the top edge and at least 10 px short of the
