@@ -86,12 +86,12 @@ namespace BRINEVO
 
                 textbox.Width = 480;
                 textbox.Height = 360;
-                FileStream strokeData = new FileStream(App.DataPathStr + "\\" + newEle.Attribute("File").Value, FileMode.Open, FileAccess.Read);
+                FileStream textData = new FileStream(App.DataPathStr + "\\" + newEle.Attribute("File").Value, FileMode.Open, FileAccess.Read);
                 TextRange range = new TextRange(textbox.Document.ContentStart, textbox.Document.ContentEnd);
                 // The range spans the whole empty document, so the loaded XAML becomes its entire
                 // content.
-                range.Load(strokeData, DataFormats.Xaml);
-                strokeData.Close();
+                range.Load(textData, DataFormats.Xaml);
+                textData.Close();
                 inkCanvas.Children.Add(textbox);
             }
 
@@ -498,9 +498,9 @@ namespace BRINEVO
             String fileNameWithPath = dirPath + "\\" + fileName + ".jpg";
             FileStream jpgfile = File.Open(fileNameWithPath, FileMode.OpenOrCreate, FileAccess.Write);
 
-            JpegBitmapEncoder png = new JpegBitmapEncoder();
-            png.Frames.Add(BitmapFrame.Create(rtbMap));
-            png.Save(jpgfile);
+            JpegBitmapEncoder jpg = new JpegBitmapEncoder();
+            jpg.Frames.Add(BitmapFrame.Create(rtbMap));
+            jpg.Save(jpgfile);
             jpgfile.Close();
             MessageBox.Show("File save successful at" + "\n" + fileNameWithPath);
         }
